@@ -1,0 +1,26 @@
+using Microsoft.Win32;
+using System;
+using RazorEngine;
+using RazorEngine.Templating;
+namespace RazorSourceGenerator
+{
+    public class GeneratorConsole
+    {
+        /// <summary>
+        /// The first argument, when given, replaces the default settings file name.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            string configFile = "Sample.config";
+            if (args.Length > 0)
+            {
+                configFile = args[0];
+            }
+            var config = GeneratorUtils.LoadConfig(configFile);
+            var generator = new Generator(configFile,config);
+            generator.Run();
+            // Waits for input so the console window stays open after the run.
+            Console.Read();
+        }
+    }
+}
