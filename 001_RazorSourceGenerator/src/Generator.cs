@@ -21,6 +21,9 @@ namespace RazorSourceGenerator
         static Generator()
         {
             LogReport += msg => Console.WriteLine(msg);
+            // Code-page encodings such as gb2312 or windows-1252 are available only once this
+            // provider is registered.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         }
 
         public const string DEFAULT_CONFIG_NAME = "Sample.config";
@@ -191,9 +194,9 @@ namespace RazorSourceGenerator
                         CheckCancellation();
                         // IsFirst and IsLast are worked out per table, not per template, so every
                         // template sees the same position for the same table. With three tables,
-                        // indexes 0, 1 and 2 give first, middle and last. With a single table only
-                        // the first branch fires, so IsLast stays false.
-                        if (i == 0) { context.IsFirst = true;  context.IsLast = false; }
+                        // indexes 0, 1 and 2 give first, middle and last. A single table is both
+                        // first and last.
+                        if (i == 0) { context.IsFirst = true;  context.IsLast = rows.Count() == 1; }
                         else if (i == rows.Count() - 1) { context.IsFirst = false; context.IsLast = true; }
                         else { context.IsFirst = false; context.IsLast = false; }
                         try
@@ -315,7 +318,7 @@ namespace RazorSourceGenerator
                 foreach (dynamic row in model.Result)
                 {
                     context.Index = i;
-                    if (i == 0){ context.IsFirst = true; context.IsLast = false; }
+                    if (i == 0){ context.IsFirst = true; context.IsLast = model.Result.Count == 1; }
                     else if (i == model.Result.Count - 1) { context.IsFirst = false; context.IsLast = true; }
                     else { context.IsFirst = false;  context.IsLast = false; }
 
@@ -581,6 +584,10 @@ namespace RazorSourceGenerator
             else if (provider.Contains("SQLOLEDB"))
             {
                 dt = GetSqlServerExtensionInfo(conn, tableName); 
+            }
+            else if (provider.Contains("MYSQL"))
+            {
+                dt = GetMySQLExtensionInfo(conn, tableName);
             }
             else if(provider.Contains("MICROSOFT.JET.OLEDB"))
             {
