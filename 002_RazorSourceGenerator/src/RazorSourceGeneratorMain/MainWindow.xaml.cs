@@ -74,6 +74,13 @@ namespace RazorSourceGeneratorMain
         public MainWindow()
         {
             InitializeComponent();
+
+            // The generator logs from its run task, so each message is passed to the UI thread.
+            RazorSourceGenerator.Generator.LogReport += msg => Dispatcher.BeginInvoke(new Action(() =>
+            {
+                txtLog.AppendText(msg + Environment.NewLine);
+                txtLog.ScrollToEnd();
+            }));
         }
    
     }

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RazorSourceGeneratorMain
+{
+    public partial class App : Application
+    {
+    }
+}
