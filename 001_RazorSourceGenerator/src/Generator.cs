@@ -38,6 +38,11 @@ namespace RazorSourceGenerator
 		/// Key: template file name, Value: template content
 		/// </summary>
 		private Dictionary<string, string> _templatePools = new Dictionary<string, string>();
+        /// <summary>
+        /// Output directories written in this run; ClearOutputDir leaves them alone, so one
+        /// template's clear does not delete what another template has just written there.
+        /// </summary>
+        private HashSet<string> _writtenDirs = new HashSet<string>();
 
 		private string _configFileName;
 
@@ -72,8 +77,9 @@ namespace RazorSourceGenerator
 			{
 				if(!Directory.Exists(_config.WorkDir)) Directory.CreateDirectory(_config.WorkDir);
 				// Templates are cached per run, and the cache is rebuilt here so template files
-				// edited between runs are read again.
+				// edited between runs are read again. Written directories are counted per run too.
 				_templatePools = new Dictionary<string, string>();
+				_writtenDirs = new HashSet<string>();
 
 				OnLogReport(string.Format("[{0}]", Path.GetFileName(_configFileName)));
 				OnLogReport("Generate Begin >>>");
@@ -271,7 +277,7 @@ namespace RazorSourceGenerator
             if (clear)
             {
                 var dir = Path.GetDirectoryName(outputFileName);
-                if (Directory.Exists(dir))
+                if (Directory.Exists(dir) && !_writtenDirs.Contains(dir))
                 {
                     var files = Directory.GetFiles(dir);
                     // The only file kept is one whose full path equals the config file name as it
@@ -361,6 +367,7 @@ namespace RazorSourceGenerator
 		{
 			var dir = Path.GetDirectoryName(outputFileName);
 			if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
+			_writtenDirs.Add(dir);
 			// Leading and trailing line breaks are stripped, then one CRLF is added unless this is
 			// the last item. Appended outputs are therefore separated by exactly one line break,
 			// and the file ends with no trailing newline.

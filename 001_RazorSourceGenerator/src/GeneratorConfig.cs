@@ -34,7 +34,7 @@ namespace RazorSourceGenerator
             // directory changes. Example: ".\out" becomes "<current dir>\out".
             get {
                 if (_workDir == ".") _workDir = System.Environment.CurrentDirectory;
-                else if (_workDir != null && _workDir.StartsWith(".\\")) _workDir =  System.IO.Path.Combine(System.Environment.CurrentDirectory,_workDir.TrimStart('.','\\'));
+                else if (_workDir != null && _workDir.StartsWith(".\\")) _workDir =  System.IO.Path.Combine(System.Environment.CurrentDirectory,_workDir.Substring(2));
                 return _workDir;
             }
             set {

@@ -164,12 +164,15 @@ namespace RazorSourceGenerator.Tests
             var all = Template("All", "\n@Model.TableName\n", "out/all.txt");
             all.Append = true;
             all.ClearOutputDir = true;
-            var config = Config(all);
+            var each = Template("Each", "@Model.TableName", "out/{TableFileName}.txt");
+            each.ClearOutputDir = true;
+            var config = Config(all, each);
             Run(config);
             Run(config);
 
             Assert.False(File.Exists(stale));
             Assert.Equal("customer\r\norder_item\r\ncustomer_total", Output("out/all.txt"));
+            Assert.Equal("customer\r\n", Output("out/Customer.txt"));
         }
 
         [Theory]
