@@ -27,7 +27,7 @@ namespace RazorSourceGeneratorMain
                 // would be painted over.
                 mainWindowSource.CompositionTarget.BackgroundColor = System.Windows.Media.Color.FromArgb(0, 0, 0, 0);
 
-                System.Drawing.Graphics gObject = System.Drawing.Graphics.FromHwnd(mainWindowPtr);
+                using System.Drawing.Graphics gObject = System.Drawing.Graphics.FromHwnd(mainWindowPtr);
                 var dpiX = gObject.DpiX;
                 var dpiY = gObject.DpiY;
 

@@ -37,6 +37,10 @@ namespace RazorSourceGenerator.ViewModel
         private bool _isConnectionChanged = false;
 
         private CancellationTokenSource _cancelTokenSource;
+        /// <summary>
+        /// The continuation of the last run; it ends once that run has ended and cleared IsRunning.
+        /// </summary>
+        private System.Threading.Tasks.Task _runTask;
 
         private int _selectedTemplateIndex;
 
@@ -269,8 +273,8 @@ namespace RazorSourceGenerator.ViewModel
             IsRunning = false;
 
             GeneratorConfig.PropertyChanged += GeneratorConfig_PropertyChanged;
-            // Only templates present now get a property handler. For templates added later, only
-            // the add itself sets IsDirty.
+            // Templates present now get a property handler here; templates added later get it in
+            // Templates_CollectionChanged.
             GeneratorConfig.Templates.CollectionChanged += Templates_CollectionChanged;
 
             foreach (var item in GeneratorConfig.Templates)
@@ -287,6 +291,10 @@ namespace RazorSourceGenerator.ViewModel
 
         void Templates_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
+            if (e.NewItems != null)
+                foreach (TemplateConfig item in e.NewItems)
+                    item.PropertyChanged += GeneratorConfig_PropertyChanged;
+
             IsDirty = true;
         }
 
@@ -326,9 +334,11 @@ namespace RazorSourceGenerator.ViewModel
 
                     if (!Directory.Exists(targetDir))
                         Directory.CreateDirectory(targetDir);
-                    // File.Copy without overwrite throws if the target exists. That stops SaveAs
-                    // before WorkDir changes or anything is saved.
-                    File.Copy(srcTemplateFile, targetTemplateFile);
+                    // A template that is already in place (same folder, or a rooted path) is not
+                    // copied. File.Copy without overwrite throws if another target exists. That
+                    // stops SaveAs before WorkDir changes or anything is saved.
+                    if (!string.Equals(Path.GetFullPath(srcTemplateFile), Path.GetFullPath(targetTemplateFile), StringComparison.OrdinalIgnoreCase))
+                        File.Copy(srcTemplateFile, targetTemplateFile);
                 }
             }
 
@@ -431,6 +441,9 @@ namespace RazorSourceGenerator.ViewModel
                 {
                     _runCommand = new RelayCommand(() =>
                         {
+                            // A stopped run that has not ended yet still works on the generator,
+                            // so no second run starts beside it.
+                            if (_runTask != null && !_runTask.IsCompleted) return;
                             // On failed validation, IsRunning stays false and no token source is
                             // created.
                             if (!Validate()) return;
@@ -445,7 +458,7 @@ namespace RazorSourceGenerator.ViewModel
 
                             // The continuation has no options, so it runs whether the task
                             // completes, faults or is cancelled.
-                            task.ContinueWith(t =>
+                            _runTask = task.ContinueWith(t =>
                             {
                                 IsRunning = false;
                                 
