@@ -618,8 +618,8 @@ namespace RazorSourceGenerator
             var commentSchema = string.IsNullOrEmpty(_config.CommentSchema) ? _config.TableSchema : _config.CommentSchema; //有可能数据库的schema与OleDb返回的不一样
             using (var adapter = new OleDbDataAdapter(sqlComments, conn))
             {
-                adapter.SelectCommand.Parameters.AddWithValue("@owner", (object)commentSchema ?? "");
-                adapter.SelectCommand.Parameters.AddWithValue("@tableName", (object)tableName ?? "");
+                adapter.SelectCommand.Parameters.AddWithValue("@owner", commentSchema ?? "");
+                adapter.SelectCommand.Parameters.AddWithValue("@tableName", tableName ?? "");
                 var commentsDt = new DataTable();
                 adapter.Fill(commentsDt);
                 return commentsDt;
@@ -634,8 +634,8 @@ namespace RazorSourceGenerator
             var commentSchema = string.IsNullOrEmpty(_config.CommentSchema) ? _config.TableSchema : _config.CommentSchema; //有可能数据库的schema与OleDb返回的不一样
             using (var adapter = new OleDbDataAdapter(sqlComments, conn))
             {
-                adapter.SelectCommand.Parameters.AddWithValue("@schema", (object)commentSchema ?? "");
-                adapter.SelectCommand.Parameters.AddWithValue("@tableName", (object)tableName ?? "");
+                adapter.SelectCommand.Parameters.AddWithValue("@schema", commentSchema ?? "");
+                adapter.SelectCommand.Parameters.AddWithValue("@tableName", tableName ?? "");
                 var commentsDt = new DataTable();
                 adapter.Fill(commentsDt);
                 return commentsDt;
@@ -647,7 +647,7 @@ namespace RazorSourceGenerator
             var sqlComments = "select COLUMN_NAME, column_comment as COMMENTS from information_schema.columns where table_name=?";
             using (var adapter = new OleDbDataAdapter(sqlComments, conn))
             {
-                adapter.SelectCommand.Parameters.AddWithValue("@tableName", (object)tableName ?? "");
+                adapter.SelectCommand.Parameters.AddWithValue("@tableName", tableName ?? "");
                 var commentsDt = new DataTable();
                 adapter.Fill(commentsDt);
                 return commentsDt;

@@ -123,7 +123,7 @@ namespace RazorSourceGenerator
         /// <summary>
         /// Tip depends on this flag, so a change is announced for both.
         /// </summary>
-        public bool IsIncluding { get { return _isIncluding; } set { if (!(_isIncluding == value)) { _isIncluding = value; RaisePropertyChanged("Tip"); RaisePropertyChanged("IsIncluding"); } } }
+        public bool IsIncluding { get { return _isIncluding; } set { if (_isIncluding != value) { _isIncluding = value; RaisePropertyChanged("Tip"); RaisePropertyChanged("IsIncluding"); } } }
         public string OutputFileName { get {
             return _outputFileName;
         }
@@ -167,7 +167,7 @@ namespace RazorSourceGenerator
             }
             set
             {
-                if (!(_loopInSQLResult == value))
+                if (_loopInSQLResult != value)
                 {
                     _loopInSQLResult = value;
                     RaisePropertyChanged("LoopInSQLResult");
@@ -204,7 +204,7 @@ namespace RazorSourceGenerator
             }
             set
             {
-                if (!(_enabled == value))
+                if (_enabled != value)
                 {
                     _enabled = value;
                     RaisePropertyChanged("Enabled");
@@ -219,7 +219,7 @@ namespace RazorSourceGenerator
             }
             set
             {
-                if (!(_clearOutputDir == value))
+                if (_clearOutputDir != value)
                 {
                     _clearOutputDir = value;
                     RaisePropertyChanged("ClearOutputDir");
@@ -234,7 +234,7 @@ namespace RazorSourceGenerator
             }
             set
             {
-                if (!(_append == value))
+                if (_append != value)
                 {
                     _append = value;
                     RaisePropertyChanged("Append");

@@ -11,7 +11,7 @@ namespace RazorSourceGenerator
         /// </summary>
         public static void Main(string[] args)
         {
-            string configFile = "Sample.config";
+            string configFile = Generator.DEFAULT_CONFIG_NAME;
             if (args.Length > 0)
             {
                 configFile = args[0];

@@ -39,14 +39,12 @@ namespace RazorSourceGenerator
         /// <param name="tableName">The table Name</param>
         public static string ConvName(string tableName)
         {
-            var empty = "";
             // Lower-casing first means only the first letter of each piece stays upper, e.g.
             // "ORDER_ITEM" becomes "order", "item", then "OrderItem". An empty piece from a
             // doubled, leading or trailing separator throws at s[0].
             var compos = tableName.ToLower().Split('_', ' ');
-            var temp = string.Join(empty, compos.Select(s => char.ToUpper(s[0]) + s.Substring(1)).ToArray());
-            var result = char.ToUpper(temp[0]) + temp.Substring(1, temp.Length - 1);
-            return result;
+            var temp = string.Join("", compos.Select(s => char.ToUpper(s[0]) + s.Substring(1)).ToArray());
+            return char.ToUpper(temp[0]) + temp.Substring(1, temp.Length - 1);
         }
 
         /// <summary>
@@ -55,11 +53,9 @@ namespace RazorSourceGenerator
         /// <param name="fileName">File Name</param>
         public static GeneratorConfig LoadConfig(string fileName)
         {
-            GeneratorConfig config = null;
             using (var fs = File.OpenRead(fileName))
             {
-                config = _xmlSerialzer.Deserialize(fs) as GeneratorConfig;
-                return config;
+                return _xmlSerialzer.Deserialize(fs) as GeneratorConfig;
             }
         }
 

@@ -27,7 +27,7 @@ namespace RazorSourceGenerator
                 var results = new System.Collections.Generic.List<System.ComponentModel.DataAnnotations.ValidationResult>();
                 // Without validateAllProperties only Required attributes are checked here, so
                 // RequiredPathExists shows up only through the per-property indexer.
-                bool isValid = Validator.TryValidateObject(this, new ValidationContext(this, null, null), results);
+                Validator.TryValidateObject(this, new ValidationContext(this, null, null), results);
 
                 return (results.Count > 0) ? string.Join(System.Environment.NewLine, results.Select(r => r.ErrorMessage).ToArray()) : "";
             }
@@ -44,7 +44,7 @@ namespace RazorSourceGenerator
                 ValidationContext context = new ValidationContext(this, null, null);
                 context.MemberName = columnName;
                 var results = new System.Collections.Generic.List<System.ComponentModel.DataAnnotations.ValidationResult>();
-                bool isValid = Validator.TryValidateProperty(GetType().GetProperty(columnName).GetValue(this, null),
+                Validator.TryValidateProperty(GetType().GetProperty(columnName).GetValue(this, null),
                       context, results);
 
                 if (results.Count > 0)
