@@ -13,7 +13,7 @@ namespace RazorSourceGeneratorMain
 {
     public partial class MainWindow : MetroWindow
     {
-        //DWM substance are bulls here to get aero across into client area
+        //DWM call that extends the aero glass frame into the client area
         [DllImport("DwmApi.dll")]
         public static extern int DwmExtendFrameIntoClientArea(IntPtr hwnd, ref MARGINS pMarInset);
 
@@ -31,7 +31,7 @@ namespace RazorSourceGeneratorMain
                 var dpiX = gObject.DpiX;
                 var dpiY = gObject.DpiY;
 
-                RazorSourceGeneratorMain.MainWindow.MARGINS margins = new RazorSourceGeneratorMain.MainWindow.MARGINS();
+                var margins = new MARGINS();
                 // DWM margins are device pixels, so they are scaled from 96 DPI; at 144 DPI, 5 *
                 // 1.5 = 7.5 rounds to 8.
                 margins.cxLeftWidth = Convert.ToInt32(5 * (dpiX / 96));
@@ -41,7 +41,7 @@ namespace RazorSourceGeneratorMain
                 margins.cyBottomHeight = Convert.ToInt32(5 * (dpiX / 96));
 
 
-                int hr = DwmExtendFrameIntoClientArea(mainWindowSource.Handle, ref margins);
+                DwmExtendFrameIntoClientArea(mainWindowSource.Handle, ref margins);
             }
             catch (DllNotFoundException)
             {

@@ -114,11 +114,9 @@ namespace RazorSourceGenerator.ViewModel
             {
                 // CAPTION appears only for a null or empty name; after Load(null) the name is
                 // "Untitiled", so that text is shown.
-                string titleAlias = !string.IsNullOrEmpty(_configFileName) ?
+                return !string.IsNullOrEmpty(_configFileName) ?
                     string.Format("{0} {1}", Name, _isDirty ? "*" : "")
                     : CAPTION;
-
-                return titleAlias;
             }
         }
 
